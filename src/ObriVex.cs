@@ -320,12 +320,12 @@ namespace ObriVex
       enableStoneCostPatch = Config.Bind("General", "enableStoneCostPatch", true, "Enable the Stone building pieces patch");
       enableIronCostPatch = Config.Bind("General", "enableIronCostPatch", true, "Enable the Iron building pieces patch");
       enableBlackMarbleCostPatch = Config.Bind("General", "enableBlackMarbleCostPatch", true, "Enable the Black marble building pieces patch");
-      enableGraustenCostPatch = Config.Bind("General", "enableGraustenCostPatch", true, "Enable the Black marble building pieces patch");
-      enableXpPatch = Config.Bind("General", "enableXpPatch", true, "Enable the Black marble building pieces patch");
+      enableGraustenCostPatch = Config.Bind("General", "enableGraustenCostPatch", true, "Enable the Grausten building pieces patch");
+      enableXpPatch = Config.Bind("General", "enableXpPatch", true, "Enable the no skill loss patch");
       // The skill XP, forge and map radius toggles default to off, while the toggles in the
       // General section default to on.
       enableSkillXpCostPatch = Config.Bind("Skill Progression", "EnableSkillXpCostPatch", false, "Changes the XP required to increase skill levels.");
-      enableFoodDecayPatch = Config.Bind("General", "enableFoodDecayPatch", true, "Enable the Black marble building pieces patch");
+      enableFoodDecayPatch = Config.Bind("General", "enableFoodDecayPatch", true, "Enable the no food decay patch");
       enablePotentialForgePatch = Config.Bind("Forge of Potential", "EnablePotentialForgePatch", false, "Enable custom Forge of Potential break chance.");
 
       // BepInEx identifies each entry by section plus key. Renaming either one makes values
@@ -335,7 +335,7 @@ namespace ObriVex
       ProductionCharcoalKilnMaxFuel = Config.Bind("Stone Cost", "ProductionCharcoalKilnMaxFuel", 0, "Max fuel that can be added");
       ProductionCharcoalKilnMaxOre = Config.Bind("Stone Cost", "ProductionCharcoalKilnMaxOre", 50, "Max ore that can be added");
       ProductionCharcoalKilnFuelPerProduct = Config.Bind("Stone Cost", "ProductionCharcoalKilnFuelPerProduct", 1, "How many fuel is consumed per product");
-      ProductionCharcoalKilnSecPerProduct = Config.Bind("Stone Cost", "ProductionCharcoalKilnSecPerProduct", 2, "Cost of stone for this building piece");
+      ProductionCharcoalKilnSecPerProduct = Config.Bind("Stone Cost", "ProductionCharcoalKilnSecPerProduct", 2, "How long take to produce one product");
 
       ProductionSmelterMaxFuel = Config.Bind("Stone Cost", "ProductionSmelterMaxFuel", 50, "Max fuel that can be added");
       ProductionSmelterMaxOre = Config.Bind("Stone Cost", "ProductionSmelterMaxOre", 20, "Max ore that can be added");
