@@ -12,7 +12,8 @@ using static ObriVex.ObriVex;
 
 public class ObriVexTests
 {
-  static readonly string m_configPath = Path.Combine(Directory.CreateTempSubdirectory("ObriVex").FullName, "BepInEx", "config", "cyretec.ObriVex.cfg");
+  static readonly string m_workingDirectory = Directory.CreateTempSubdirectory("ObriVex").FullName;
+  static readonly string m_configPath = Path.Combine(m_workingDirectory, "BepInEx", "config", "cyretec.ObriVex.cfg");
 
   /// <summary>
   /// The loader starts the plug-in once per run, in a fresh working directory whose settings file
@@ -22,7 +23,7 @@ public class ObriVexTests
   {
     Directory.CreateDirectory(Path.GetDirectoryName(m_configPath));
     File.WriteAllText(m_configPath, "[Stone Cost]\nProductionSmelterMaxOre = 7\n");
-    Directory.SetCurrentDirectory(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(m_configPath))));
+    Directory.SetCurrentDirectory(m_workingDirectory);
     GameObject loader = new GameObject("BepInEx_Manager");
     loader.AddComponent<ObriVex.ObriVex>();
     loader.SendMessage("Awake");
