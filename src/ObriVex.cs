@@ -175,11 +175,8 @@ namespace ObriVex
     {
       // Unlike scene searches, this also returns loaded prefabs and inactive objects, so the piece
       // templates themselves get edited.
-      Piece[] pieceArray = Resources.FindObjectsOfTypeAll<Piece>();
-      for (int index = 0; index < pieceArray.Length; ++index)
+      foreach (Piece piece in Resources.FindObjectsOfTypeAll<Piece>())
       {
-        Piece piece = pieceArray[index];
-
         // Unity's overloaded equality also treats destroyed objects as null.
         if (piece == null || piece.gameObject == null)
           continue;
